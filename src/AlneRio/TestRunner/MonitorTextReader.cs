@@ -1,0 +1,58 @@
+#define TRACE
+using System;
+using System.IO;
+using System.Threading;
+using System.Runtime.Serialization.Formatters;
+using TortaTec.Remoting;
+using AlneRio.Framework;
+using AlneRio.TestRunner.Framework;
+
+namespace AlneRio.TestRunner 
+{
+	public class MonitorTextReader
+	{
+        private TextReader _reader;
+        private Category _name;
+        private ITraceListener _traceListener;
+        private Thread _thread;
+
+        public MonitorTextReader(StreamReader reader, ITraceListener traceListener)
+            : this(reader, Category.Output, traceListener)
+        {
+        }
+
+        public MonitorTextReader(StreamReader reader, Category name, ITraceListener traceListener)
+        {
+            _reader = reader;
+            _name = name;
+            _traceListener = traceListener;
+            _thread = new Thread(new ThreadStart(monitor));
+            _thread.Start();
+        }
+
+        private void monitor()
+        {
+            // The lock is held until ReadLine returns null at end of stream, and WaitForExit waits
+            // on this same lock.
+            lock (this)
+            {
+                while (true)
+                {
+                    string line = _reader.ReadLine();
+                    if (line == null)
+                        break;
+                    _traceListener.WriteLine(line, _name);
+                }
+            }
+        }
+
+        public void WaitForExit(TimeSpan span)
+        {
+			// Returns once the lock is free or the span has elapsed; the caller is not told which.
+			if (Monitor.TryEnter(this, span))
+            {
+                Monitor.Exit(this);
+            }
+        }
+    }
+}

@@ -4,6 +4,7 @@ namespace AlneRio.TestRunner {
 	using System.Diagnostics;
 	using System.Threading;
 	using System.Xml;
+	using AlneRio.Framework;
 	using AlneRio.Runtime;
 	using AlneRio.TestRunner.Framework;
 	

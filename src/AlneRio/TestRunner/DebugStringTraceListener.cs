@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using AlneRio.Framework;
 using AlneRio.TestRunner.Framework;
 
 namespace AlneRio.TestRunner
@@ -13,6 +14,11 @@ namespace AlneRio.TestRunner
 		public void WriteLine(string text, string category)
 		{
 			_defaultTraceListener.WriteLine(text, category);
+		}
+
+		public void WriteLine(string text, Category category)
+		{
+			WriteLine(text, category.ToString());
 		}
 
 		public void WriteLine(string text)

@@ -30,7 +30,7 @@ namespace AlneRio.TestRunner
         /// <summary>
         /// Tries name.dll first, then name.exe, in dir, and throws if neither exists.
         /// </summary>
-        static string getAssemblyFileByName(string name, string dir)
+        internal static string getAssemblyFileByName(string name, string dir)
         {
             string path = Path.Combine(dir, name + ".dll");
             if (File.Exists(path))

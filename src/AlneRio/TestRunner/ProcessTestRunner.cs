@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Collections.Specialized;
 using System.Xml;
 
+using AlneRio.Framework;
 using AlneRio.TestRunner.Framework;
 
 namespace AlneRio.TestRunner

@@ -20,6 +20,26 @@ namespace AlneRio.TestRunner
 
         #region ITraceListener Members
 
+        void ITraceListener.Write(string text)
+        {
+            this.traceListener.Write(text);
+        }
+
+        void ITraceListener.WriteLine(string text)
+        {
+            this.traceListener.WriteLine(text);
+        }
+
+        void ITraceListener.Write(string text, string category)
+        {
+            this.traceListener.Write(text, category);
+        }
+
+        void ITraceListener.WriteLine(string text, string category)
+        {
+            this.traceListener.WriteLine(text, category);
+        }
+
         void ITraceListener.WriteLine(string text, Category category)
         {
             this.traceListener.WriteLine(text, category);

@@ -203,6 +203,26 @@ namespace AlneRio.TestRunner
 			private ITraceListener traceListener;
 			private Runner runner;
 
+			public void Write(string text)
+			{
+				runner.EnqueueMessage(new CallMessage(delegate { traceListener.Write(text); }));
+			}
+
+			public void WriteLine(string text)
+			{
+				runner.EnqueueMessage(new CallMessage(delegate { traceListener.WriteLine(text); }));
+			}
+
+			public void Write(string text, string category)
+			{
+				runner.EnqueueMessage(new CallMessage(delegate { traceListener.Write(text, category); }));
+			}
+
+			public void WriteLine(string text, string category)
+			{
+				runner.EnqueueMessage(new CallMessage(delegate { traceListener.WriteLine(text, category); }));
+			}
+
 			public void WriteLine(string text, Category category)
 			{
 				IMessage message = new WriteLineCategoryMessage(traceListener, text, category);
@@ -214,6 +234,24 @@ namespace AlneRio.TestRunner
 		private interface IMessage
 		{
 			void Invoke();
+		}
+
+		/// <summary>
+		/// A queued call on a trace listener, replayed as written.
+		/// </summary>
+		private class CallMessage : IMessage
+		{
+			public CallMessage(ThreadStart call)
+			{
+				this.call = call;
+			}
+
+			private ThreadStart call;
+
+			public void Invoke()
+			{
+				call();
+			}
 		}
 
 		private class TestFinishedMessage : IMessage

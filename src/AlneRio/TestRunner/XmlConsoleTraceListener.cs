@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using System.Text;
+using AlneRio.Framework;
 using AlneRio.TestRunner.Framework;
 
 namespace AlneRio.TestRunner
@@ -63,6 +64,11 @@ namespace AlneRio.TestRunner
 			l2.Category = _category;
 			XmlConsole.WriteLine(l2);
 			_text = new StringBuilder();
+		}
+
+		void ITraceListener.WriteLine(string text, Category category)
+		{
+			((ITraceListener) this).WriteLine(text, category.ToString());
 		}
 		#endregion
 	}

@@ -77,4 +77,20 @@ namespace AlneRio.TestRunner.WebClient
 		{
 		}
 	}
+
+	[XmlType(Namespace="http://tempuri.org/")]
+	public class RunRequest
+	{
+		public RunRequest()
+		{
+		}
+	}
+
+	[XmlType(Namespace="http://tempuri.org/")]
+	public class RunResponse
+	{
+		public RunResponse()
+		{
+		}
+	}
 }

@@ -1,0 +1,11 @@
+namespace AlneRio.Framework
+{
+	/// <summary>
+	/// The kind of a trace line.
+	/// </summary>
+	public enum Category
+	{
+		Info,
+		Output
+	}
+}

@@ -1,0 +1,7 @@
+namespace AlneRio.TestRunner.Framework
+{
+	public interface ITestListener
+	{
+		void TestFinished(TestResultSummary summary);
+	}
+}

@@ -73,7 +73,7 @@ namespace AlneRio.TestRunner
 					}
 					if (_xmlReader.NodeType == XmlNodeType.Text)
 					{
-						_traceListener.WriteLine(_xmlReader.NodeType.ToString());
+						_traceListener.WriteLine(_xmlReader.Value);
 						_xmlReader.Read();
 					}
 					else

@@ -33,7 +33,16 @@ namespace AlneRio.TestRunner.Framework {
 		public bool IsExecuted;
 		public bool IsFailure;
 		public bool IsSuccess;
+		[XmlIgnore]
 		public TimeSpan TimeSpan;
 		public int TotalTests;
+
+		/// <summary>
+		/// XmlSerializer writes a TimeSpan with no value, so the XML form carries its ticks.
+		/// </summary>
+		public long TimeSpanTicks {
+			get { return TimeSpan.Ticks; }
+			set { TimeSpan = new TimeSpan(value); }
+		}
 	}
 }

@@ -15,7 +15,8 @@ namespace AlneRio.TestRunner
             {
                 AssemblyName name = assembly.GetName();
                 // An assembly without a strong name is rejected before anything is merged.
-                if (name.GetPublicKeyToken() == null)
+                byte[] publicKeyToken = name.GetPublicKeyToken();
+                if (publicKeyToken == null || publicKeyToken.Length == 0)
                 {
                     throw new ApplicationException("Assembly at '" + assembly.CodeBase + "' doesn't have a strong name.");
                 }

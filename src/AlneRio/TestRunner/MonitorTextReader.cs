@@ -32,8 +32,7 @@ namespace AlneRio.TestRunner
 
         private void monitor()
         {
-            // The lock is held until ReadLine returns null at end of stream, and WaitForExit waits
-            // on this same lock.
+            // The lock is held until ReadLine returns null at end of stream.
             lock (this)
             {
                 while (true)
@@ -48,11 +47,9 @@ namespace AlneRio.TestRunner
 
         public void WaitForExit(TimeSpan span)
         {
-			// Returns once the lock is free or the span has elapsed; the caller is not told which.
-			if (Monitor.TryEnter(this, span))
-            {
-                Monitor.Exit(this);
-            }
+			// Returns once the thread has read to the end or the span has elapsed; the caller is not
+			// told which. Joining it, rather than taking the lock, cannot return before it starts.
+			_thread.Join(span);
         }
     }
 }

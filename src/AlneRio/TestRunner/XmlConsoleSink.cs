@@ -49,7 +49,7 @@ namespace AlneRio.TestRunner
 
 		public void Run()
 		{
-			// The lock is held until the reader reaches EOF, which is what WaitForExit waits on.
+			// The lock is held until the reader reaches EOF.
 			lock(this)
 			{
 				XmlDocument xmlDocument = new XmlDocument();
@@ -85,12 +85,12 @@ namespace AlneRio.TestRunner
 		}
 
 		/// <summary>
-		/// Returns once Run has released the lock or the span has elapsed, whichever comes first.
+		/// Returns once the thread that Start began has finished Run or the span has elapsed,
+		/// whichever comes first; taking Run's lock instead could win it before that thread did.
 		/// </summary>
 		public void WaitForExit(TimeSpan span)
 		{
-			if (Monitor.TryEnter(this, span))
-				Monitor.Exit(this);
+			_thread.Join(span);
 		}
 
 		void processTestResultSummary()

@@ -1,0 +1,58 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml;
+using AlneRio.Framework;
+using AlneRio.TestRunner;
+using Xunit;
+
+namespace AlneRio.Tests
+{
+	public class ProcessTestRunnerTests
+	{
+		[Fact]
+		public void RunsTheRunnerInAHelperProcessAndReportsThroughTheDebugOutput()
+		{
+			string directory = Path.GetDirectoryName(SampleRunner.AssemblyFile);
+			string[] filesBefore = Directory.GetFiles(directory);
+			XmlDocument section = new XmlDocument();
+			section.LoadXml("<processTestRunner frameworkType='" + typeof(SampleRunner).AssemblyQualifiedName + "' />");
+			ITestRunner runner = (ITestRunner)new ProcessTestRunnerHandler().Create(null, null, section.DocumentElement);
+
+			StringWriter debugOutput = new StringWriter();
+			TextWriterTraceListener capture = new TextWriterTraceListener(debugOutput);
+			Trace.Listeners.Add(capture);
+			// Mono's DefaultTraceListener then writes the helper's debug output to its console. The
+			// helper inherits it from here: a StringDictionary would lower-case the name.
+			Environment.SetEnvironmentVariable("MONO_TRACE_LISTENER", "Console.Out");
+			try
+			{
+				runner.Run(null, null, SampleRunner.AssemblyFile, "Some.Test");
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MONO_TRACE_LISTENER", null);
+				Trace.Listeners.Remove(capture);
+			}
+
+			Match test = Regex.Match(debugOutput.ToString(), DebugStringTestListener.TEST_PREFIX + "(<TestResultSummary [^>]*/>)");
+			Assert.True(test.Success, debugOutput.ToString());
+			XmlDocument summary = new XmlDocument();
+			summary.LoadXml(test.Groups[1].Value);
+			Assert.Equal("Some.Test", summary.DocumentElement.GetAttribute("Name"));
+			string processId = summary.DocumentElement.GetAttribute("Message").Split('|')[2];
+			Assert.NotEqual(Process.GetCurrentProcess().Id.ToString(), processId);
+			Assert.Equal(filesBefore, Directory.GetFiles(directory));
+		}
+
+		[Fact]
+		public void TheHandlerRefusesATypeThatDoesNotExist()
+		{
+			XmlDocument section = new XmlDocument();
+			section.LoadXml("<processTestRunner frameworkType='AlneRio.NoSuchRunner, AlneRio' />");
+			Assert.Throws<TypeLoadException>(() => new ProcessTestRunnerHandler().Create(null, null, section.DocumentElement));
+		}
+	}
+}

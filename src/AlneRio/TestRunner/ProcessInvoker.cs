@@ -19,9 +19,10 @@ namespace AlneRio.TestRunner
 
 		public ProcessInvoker(bool is32Bit, XmlDocument configurationDocument, MethodInfo method, object[] args, string sourceDirectory)
 		{
-			// Both builds of the helper sit beside this assembly.
+			// Both builds of the helper sit beside this assembly where it was built; CodeBase, unlike
+			// Location, is not a shadow copy.
 			string hostName = is32Bit ? "AlneRio.ProcessHost32" : "AlneRio.ProcessHost";
-			string hostFile = Path.Combine(Path.GetDirectoryName(typeof(ProcessInvoker).Assembly.Location), hostName + ".exe");
+			string hostFile = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ProcessInvoker).Assembly.CodeBase).LocalPath), hostName + ".exe");
 
 			_fileName = Path.Combine(sourceDirectory, hostName + "." + Guid.NewGuid().ToString("N") + ".exe");
 			File.Copy(hostFile, _fileName);
@@ -30,7 +31,7 @@ namespace AlneRio.TestRunner
 				configurationDocument.Save(_fileName + ".config");
 
 			StringBuilder arguments = new StringBuilder();
-			arguments.Append(quote(method.DeclaringType.Assembly.Location));
+			arguments.Append(quote(new Uri(method.DeclaringType.Assembly.CodeBase).LocalPath));
 			arguments.Append(" " + quote(method.DeclaringType.FullName));
 			arguments.Append(" " + quote(method.Name));
 			foreach (object arg in args)

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Xml;
 using AlneRio.Framework;
 using AlneRio.TestRunner;
@@ -45,6 +46,17 @@ namespace AlneRio.Tests
 			string processId = summary.DocumentElement.GetAttribute("Message").Split('|')[2];
 			Assert.NotEqual(Process.GetCurrentProcess().Id.ToString(), processId);
 			Assert.Equal(filesBefore, Directory.GetFiles(directory));
+		}
+
+		[Fact]
+		public async Task AHelperThatFillsStandardErrorStillFinishes()
+		{
+			XmlDocument section = new XmlDocument();
+			section.LoadXml("<processTestRunner frameworkType='" + typeof(NoisyRunner).AssemblyQualifiedName + "' />");
+			ITestRunner runner = (ITestRunner)new ProcessTestRunnerHandler().Create(null, null, section.DocumentElement);
+
+			Task run = Task.Run(() => runner.Run(null, null, SampleRunner.AssemblyFile, "Some.Test"));
+			Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(60))));
 		}
 
 		[Fact]

@@ -37,6 +37,22 @@ namespace AlneRio.Tests
 		}
 	}
 
+	/// <summary>
+	/// Writes more to standard error than a pipe holds, then runs as SampleRunner does.
+	/// </summary>
+	public class NoisyRunner : ITestRunner
+	{
+		public TestRunResult Run(ITestListener testListener, ITraceListener traceListener, string assemblyPath, string testPath)
+		{
+			Console.Error.Write(new string('e', 256 * 1024));
+			return new SampleRunner().Run(testListener, traceListener, assemblyPath, testPath);
+		}
+
+		public void Abort()
+		{
+		}
+	}
+
 	public class ThrowingRunner : ITestRunner
 	{
 		public TestRunResult Run(ITestListener testListener, ITraceListener traceListener, string assemblyPath, string testPath)

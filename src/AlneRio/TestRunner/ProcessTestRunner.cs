@@ -114,15 +114,17 @@ namespace AlneRio.TestRunner
 				// run!
 				Process process = Process.Start(startInfo);
 
-				// Stdout is read to the end before stderr; a child that fills the stderr pipe
-				// first can stall both sides.
+				// Stderr is read while stdout is, so a child that fills the stderr pipe first
+				// cannot stall both sides.
+				System.Threading.Tasks.Task<string> errorReading = process.StandardError.ReadToEndAsync();
 				string output = process.StandardOutput.ReadToEnd();
 				Debug.WriteLine(output, "Output");
 
-				string error = process.StandardError.ReadToEnd();
+				string error = errorReading.Result;
 				Debug.WriteLine(error, "Error");
 
 				process.WaitForExit();
+				process.Close();
 
 				// Results are only written to debug output, so no result object is returned.
 				return null;

@@ -34,7 +34,9 @@ namespace AlneRio.Tests
 			string rooted = Path.Combine(Path.GetTempPath(), "lib.dll");
 			Assert.Equal(rooted, service.GetFullPath(rooted));
 			Assert.Equal("", service.GetFullPath(""));
-			Assert.Null(new AlneRioConfigurationService(baseDirectory, null).ConfigFile);
+			AlneRioConfigurationService withoutConfigFile = new AlneRioConfigurationService(baseDirectory, null);
+			Assert.Null(withoutConfigFile.ConfigFile);
+			Assert.Equal(Path.Combine(baseDirectory, "lib.dll"), withoutConfigFile.GetFullPath("lib.dll"));
 			Assert.Same(service.GetConfig(null), service.GetConfig(null));
 		}
 	}

@@ -34,13 +34,13 @@ namespace AlneRio.Configuration {
 		}
 		
 		/// <summary>
-		/// Relative paths resolve against the config file's directory; null or empty paths come
-		/// back unchanged.
+		/// Relative paths resolve against the config file's directory, or the base directory when
+		/// there is no config file; null or empty paths come back unchanged.
 		/// </summary>
 		public string GetFullPath(string path) {
 			if ((path != null) && (path != "")) {
 				if (!Path.IsPathRooted(path)) {
-					string location = Path.GetDirectoryName(ConfigFile);
+					string location = ConfigFile == null ? _baseDirectory : Path.GetDirectoryName(ConfigFile);
 					path = Path.Combine(location, path);
 				}
 			}

@@ -77,6 +77,7 @@ namespace TortaTec.Diagnostics
 		private const uint STATUS_BREAKPOINT = 0x80000003;
 		private const uint EXCEPTION_BREAKPOINT = 0x80000003;
 		private const uint DBG_EXCEPTION_NOT_HANDLED = 0x80010001;
+		private const int ERROR_SEM_TIMEOUT = 121;
 
 		// Imports for debugging
 		[DllImport("Kernel32.dll", EntryPoint="ReadProcessMemory", SetLastError=true)]
@@ -141,6 +142,8 @@ namespace TortaTec.Diagnostics
 			// Debug Loop
 			while (!exit)
 			{
+				// Set once an event has arrived, so the catch below can resume its thread.
+				bool received = false;
 				try 
 				{
 					// Wait up to one second for a debugging event to occur.
@@ -148,12 +151,12 @@ namespace TortaTec.Diagnostics
 					{
 						// Get the error
 						Win32Exception ex = (Win32Exception)Win32ExceptionUtilities.GetLastWin32Exception();
-						uint errorCode = (uint) ex.ErrorCode;
-						// Only this code is tolerated; the loop polls again. Any other error is
+						int errorCode = ex.NativeErrorCode;
+						// Only the timeout is tolerated; the loop polls again. Any other error is
 						// rethrown, then logged by the catch below.
-						if (errorCode != 0x80004005)
+						if (errorCode != ERROR_SEM_TIMEOUT)
 						{
-							System.Diagnostics.Debug.WriteLine(ex.ErrorCode.ToString("x"), "ErrorCode");
+							System.Diagnostics.Debug.WriteLine(ex.NativeErrorCode.ToString("x"), "ErrorCode");
 							throw ex;
 						}
 
@@ -161,13 +164,17 @@ namespace TortaTec.Diagnostics
 					}
 				
 					// Process the debugging event code.
+					received = true;
 					processDebugEvent(event_i);
 
 				}
 				catch (Exception ex)
 				{
-					// Swallowing keeps the loop alive, so one bad event does not end the session.
+					// Swallowing keeps the loop alive, so one bad event does not end the session;
+					// the event's thread is resumed, or the debuggee would stay suspended.
 					System.Diagnostics.Debug.WriteLine(ex);
+					if (received)
+						NativeMethods.ContinueDebugEvent(event_i.dwProcessId, event_i.dwThreadId, dwContinueStatus);
 				}
 			}
 		}
@@ -443,7 +450,7 @@ namespace TortaTec.Diagnostics
 			if(fUnicode!=0) 
 			{
 				StringBuilder bufUnicode=new StringBuilder((int)nDebugStringLength);
-				status=ReadProcessMemory(hProcess, lpDebugStringData, bufUnicode, (int)nDebugStringLength, out outputLength);
+				status=ReadProcessMemoryLPWStr(hProcess, lpDebugStringData, bufUnicode, (int)nDebugStringLength, out outputLength);
 				if(!status)
 					throw new System.Exception(status+"");
 				return bufUnicode.ToString();

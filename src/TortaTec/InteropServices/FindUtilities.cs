@@ -37,6 +37,7 @@ namespace TortaTec.InteropServices {
 					}
 				}
 			}
+			Marshal.Release(i);
 			return (Type[]) al.ToArray(typeof(Type));
 		}
 	}

@@ -29,8 +29,8 @@ namespace TortaTec.Diagnostics
 					throw new InvalidOperationException(SR.GetString(SR.EnvironmentBlock));
 				
 				sd.Add(parts[0], parts[1]);
-				// Step past the string and its null terminator, one byte per character.
-				bufferPtr = (IntPtr) ((long) bufferPtr + str.Length+1);
+				// Step past the string's bytes in the ANSI code page and its null terminator.
+				bufferPtr = (IntPtr) ((long) bufferPtr + Encoding.Default.GetByteCount(str)+1);
 				str = Marshal.PtrToStringAnsi(bufferPtr);
 			}
 		}

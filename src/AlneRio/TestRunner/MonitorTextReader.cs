@@ -12,7 +12,7 @@ namespace AlneRio.TestRunner
 	public class MonitorTextReader
 	{
         private TextReader _reader;
-        private Category _name;
+        private Category _category;
         private ITraceListener _traceListener;
         private Thread _thread;
 
@@ -21,10 +21,10 @@ namespace AlneRio.TestRunner
         {
         }
 
-        public MonitorTextReader(StreamReader reader, Category name, ITraceListener traceListener)
+        public MonitorTextReader(StreamReader reader, Category category, ITraceListener traceListener)
         {
             _reader = reader;
-            _name = name;
+            _category = category;
             _traceListener = traceListener;
             _thread = new Thread(new ThreadStart(monitor));
             _thread.Start();
@@ -40,7 +40,7 @@ namespace AlneRio.TestRunner
                     string line = _reader.ReadLine();
                     if (line == null)
                         break;
-                    _traceListener.WriteLine(line, _name);
+                    _traceListener.WriteLine(line, _category);
                 }
             }
         }

@@ -96,12 +96,12 @@ namespace AlneRio.TestRunner
 				if (attrs.Length > 0)
 				{
 					// Only the first attribute is read.
-					object attr1 = attrs[0];
-					Type type = attr1.GetType();
+					object attr = attrs[0];
+					Type type = attr.GetType();
 					PropertyInfo prop = type.GetProperty("FrameworkName");
 					if (prop != null)
 					{
-						return prop.GetValue(attr1, null) as string;
+						return prop.GetValue(attr, null) as string;
 					}
 				}
 				return null;

@@ -10,8 +10,8 @@ namespace TortaTec.InteropServices {
 		}
 
 		public static Type[] FindInterfaces(object ob) {
-			ArrayList al = new ArrayList();	
-			IntPtr i = Marshal.GetIUnknownForObject(ob);
+			ArrayList interfaces = new ArrayList();	
+			IntPtr pUnk = Marshal.GetIUnknownForObject(ob);
 			foreach(Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
 				Type[] types;
 				try {
@@ -29,16 +29,16 @@ namespace TortaTec.InteropServices {
 					if(t.IsInterface) {
 						IntPtr result;
 						Guid interfaceGuid = t.GUID;
-						int hr = Marshal.QueryInterface(i, ref interfaceGuid, out result);
+						Marshal.QueryInterface(pUnk, ref interfaceGuid, out result);
 						if(result != IntPtr.Zero) {
 							Marshal.Release(result);
-							al.Add(t);
+							interfaces.Add(t);
 						}
 					}
 				}
 			}
-			Marshal.Release(i);
-			return (Type[]) al.ToArray(typeof(Type));
+			Marshal.Release(pUnk);
+			return (Type[]) interfaces.ToArray(typeof(Type));
 		}
 	}
 }

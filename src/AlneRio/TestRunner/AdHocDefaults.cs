@@ -13,16 +13,14 @@ namespace AlneRio.TestRunner
 		{
 			if(member is MethodInfo)
 			{
-				MethodInfo method = (MethodInfo) member;
-				return method;
+				return (MethodInfo) member;
 			}
 			else if(member is Type)
 			{
 				try
 				{
 					Type type = (Type) member;
-					MethodInfo method = type.GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-					return method;
+					return type.GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
 				}
 				catch(AmbiguousMatchException)
 				{

@@ -56,8 +56,6 @@ namespace AlneRio.TestRunner {
 			
 			// Shadow copy to %TEMP%, not to ./Bin or ./Bin/Something.temp
 			string fileName = Path.GetFileName(assemblyFile);
-			// Never read; the cache folder takes its own second Ticks reading.
-			string ticks = DateTime.Now.Ticks.ToString();
 			string domainName = "domain-" + fileName;
 			// CachePath is first set to the shared AlneRioShadowCopy folder, then replaced by a
 			// per-run subfolder named by Ticks, so separate runs keep separate caches while

@@ -16,13 +16,13 @@ namespace AlneRio.TestRunner
 			e.SetAttribute("IsSuccess", Convert.ToString(summary.IsSuccess));
 			// Null strings are left out and not written as empty attributes.
 			if (null != summary.Message)
-				e.SetAttribute("Message", Convert.ToString(summary.Message));
+				e.SetAttribute("Message", summary.Message);
 			if (null != summary.Name)
-				e.SetAttribute("Name", Convert.ToString(summary.Name));
+				e.SetAttribute("Name", summary.Name);
 			if (null != summary.StackTrace) 
-				e.SetAttribute("StackTrace", Convert.ToString(summary.StackTrace));
+				e.SetAttribute("StackTrace", summary.StackTrace);
 			if (null != summary.TestRunner) 
-				e.SetAttribute("TestRunner", Convert.ToString(summary.TestRunner));
+				e.SetAttribute("TestRunner", summary.TestRunner);
 			// Stored as ticks, so 2.5 seconds becomes "25000000".
 			e.SetAttribute("TimeSpanTicks", Convert.ToString(summary.TimeSpan.Ticks));
 			e.SetAttribute("TotalTests", Convert.ToString(summary.TotalTests));

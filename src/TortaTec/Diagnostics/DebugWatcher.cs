@@ -150,7 +150,7 @@ namespace TortaTec.Diagnostics
 					if (NativeMethods.WaitForDebugEvent(out event_i, 1000) == false)
 					{
 						// Get the error
-						Win32Exception ex = (Win32Exception)Win32ExceptionUtilities.GetLastWin32Exception();
+						Win32Exception ex = Win32ExceptionUtilities.GetLastWin32Exception();
 						int errorCode = ex.NativeErrorCode;
 						// Only the timeout is tolerated; the loop polls again. Any other error is
 						// rethrown, then logged by the catch below.
@@ -294,7 +294,7 @@ namespace TortaTec.Diagnostics
 				NativeMethods.GetSystemInfo(out sysInfo);
 				int pageSize = sysInfo.PageSize;
 
-				byte[] buffer = new byte[(int)(uint)pageSize];				
+				byte[] buffer = new byte[pageSize];				
 				int read;
 
 				VERIFY(ReadProcessMemory(hProcess, 
@@ -358,8 +358,6 @@ namespace TortaTec.Diagnostics
 					offset += (length+1)*2;
 					if(buffer[offset]==0 && buffer[offset+1]==0)
 						offset+=2;
-			
-					string workDir = temp;
 				}
 				catch(Exception ex)
 				{
@@ -449,16 +447,16 @@ namespace TortaTec.Diagnostics
 			// zero instead.
 			if(fUnicode!=0) 
 			{
-				StringBuilder bufUnicode=new StringBuilder((int)nDebugStringLength);
-				status=ReadProcessMemoryLPWStr(hProcess, lpDebugStringData, bufUnicode, (int)nDebugStringLength, out outputLength);
+				StringBuilder bufUnicode=new StringBuilder(nDebugStringLength);
+				status=ReadProcessMemoryLPWStr(hProcess, lpDebugStringData, bufUnicode, nDebugStringLength, out outputLength);
 				if(!status)
 					throw new System.Exception(status+"");
 				return bufUnicode.ToString();
 			}
 			else
 			{
-				StringBuilder bufAnsi=new StringBuilder((int)nDebugStringLength);
-				status=ReadProcessMemory(hProcess, lpDebugStringData, bufAnsi, (int)nDebugStringLength, out outputLength);
+				StringBuilder bufAnsi=new StringBuilder(nDebugStringLength);
+				status=ReadProcessMemory(hProcess, lpDebugStringData, bufAnsi, nDebugStringLength, out outputLength);
 				if(!status)
 					throw new System.Exception(status+"");
 				return bufAnsi.ToString();

@@ -11,7 +11,7 @@ namespace TortaTec.Remoting {
 		public static TcpChannel GetFullTcpChannel() {
 			IDictionary properties = new Hashtable();
 			properties["name"] = "";
-			properties["port"] = (int) 0;
+			properties["port"] = 0;
 			properties["bindTo"] = "127.0.0.1";
 			return GetFullTcpChannel(properties);
 		}
@@ -26,8 +26,7 @@ namespace TortaTec.Remoting {
 			} catch(RemotingException) {
 				serverProv = new BinaryServerFormatterSinkProvider();
 			}
-			TcpChannel channel = new TcpChannel(properties, clientProv, serverProv);
-			return channel;
+			return new TcpChannel(properties, clientProv, serverProv);
 		}
 		public static HttpChannel GetFullHttpChannel(IDictionary properties) {
 			SoapClientFormatterSinkProvider clientProv = new SoapClientFormatterSinkProvider();
@@ -40,8 +39,7 @@ namespace TortaTec.Remoting {
 			} catch(RemotingException) {
 				serverProv = new SoapServerFormatterSinkProvider();
 			}
-			HttpChannel channel = new HttpChannel(properties, clientProv, serverProv);
-			return channel;
+			return new HttpChannel(properties, clientProv, serverProv);
 		}
 	}
 }

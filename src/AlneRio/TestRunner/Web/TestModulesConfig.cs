@@ -32,9 +32,7 @@ namespace AlneRio.TestRunner.Web {
 	
 		public static ModulesConfig Load(TextReader reader) {
 			XmlSerializer deserializer = new XmlSerializer(typeof(ModulesConfig));
-			object ob = deserializer.Deserialize(reader);
-			ModulesConfig config = (ModulesConfig) ob;
-			return config;
+			return (ModulesConfig) deserializer.Deserialize(reader);
 		}
 
 		public static void Save(TextWriter writer, ModulesConfig config) {

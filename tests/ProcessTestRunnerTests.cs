@@ -18,9 +18,7 @@ namespace AlneRio.Tests
 		{
 			string directory = Path.GetDirectoryName(SampleRunner.AssemblyFile);
 			string[] filesBefore = Directory.GetFiles(directory);
-			XmlDocument section = new XmlDocument();
-			section.LoadXml("<processTestRunner frameworkType='" + typeof(SampleRunner).AssemblyQualifiedName + "' />");
-			ITestRunner runner = (ITestRunner)new ProcessTestRunnerHandler().Create(null, null, section.DocumentElement);
+			ITestRunner runner = (ITestRunner)createFromSection(typeof(SampleRunner).AssemblyQualifiedName);
 
 			StringWriter debugOutput = new StringWriter();
 			TextWriterTraceListener capture = new TextWriterTraceListener(debugOutput);
@@ -51,9 +49,7 @@ namespace AlneRio.Tests
 		[Fact]
 		public async Task AHelperThatFillsStandardErrorStillFinishes()
 		{
-			XmlDocument section = new XmlDocument();
-			section.LoadXml("<processTestRunner frameworkType='" + typeof(NoisyRunner).AssemblyQualifiedName + "' />");
-			ITestRunner runner = (ITestRunner)new ProcessTestRunnerHandler().Create(null, null, section.DocumentElement);
+			ITestRunner runner = (ITestRunner)createFromSection(typeof(NoisyRunner).AssemblyQualifiedName);
 
 			Task run = Task.Run(() => runner.Run(null, null, SampleRunner.AssemblyFile, "Some.Test"));
 			Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(60))));
@@ -62,9 +58,14 @@ namespace AlneRio.Tests
 		[Fact]
 		public void TheHandlerRefusesATypeThatDoesNotExist()
 		{
+			Assert.Throws<TypeLoadException>(() => createFromSection("AlneRio.NoSuchRunner, AlneRio"));
+		}
+
+		static object createFromSection(string frameworkType)
+		{
 			XmlDocument section = new XmlDocument();
-			section.LoadXml("<processTestRunner frameworkType='AlneRio.NoSuchRunner, AlneRio' />");
-			Assert.Throws<TypeLoadException>(() => new ProcessTestRunnerHandler().Create(null, null, section.DocumentElement));
+			section.LoadXml("<processTestRunner frameworkType='" + frameworkType + "' />");
+			return new ProcessTestRunnerHandler().Create(null, null, section.DocumentElement);
 		}
 	}
 }
